@@ -51,6 +51,10 @@ public static class ConsoleHost
 	{
 		string[] a = pLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		if (a.Length == 0) return;
+		// An object's name may hold spaces: it is all the words up to the numbers that follow it.
+		int tNumbers = a.Reverse().TakeWhile(w => float.TryParse(w, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _)).Count();
+		string tName = string.Join(" ", a.Skip(1).Take(a.Length - 1 - tNumbers));
+		if (tName.Length > 0) a = new[] { a[0], tName }.Concat(a.Skip(a.Length - tNumbers)).ToArray();
 		Func<int, float> f = i => float.Parse(a[i], System.Globalization.CultureInfo.InvariantCulture);
 		try
 		{

@@ -97,6 +97,8 @@ namespace TabTale.Zenmenia
 			invitationGoNow.AddListener (ProcessInvitationGoNow);
 
             gameData.processTeachStepSignal.AddListener(ProcessTeachStepEvent);
+            gameData.dragUISignal.AddListener(ProcessDragUIEvent);
+            gameData.pinchUISignal.AddListener(ProcessPinchUIEvent);
 
             mDressupHandTip.SetActive(false);
             StartCoroutine(InitMapScene());
@@ -114,6 +116,8 @@ namespace TabTale.Zenmenia
 			invitationGoNow.RemoveListener(ProcessInvitationGoNow);
 
             gameData.processTeachStepSignal.RemoveListener(ProcessTeachStepEvent);
+            gameData.dragUISignal.RemoveListener(ProcessDragUIEvent);
+            gameData.pinchUISignal.RemoveListener(ProcessPinchUIEvent);
             dressController.ShowOrHideCharacters(true);
             base.OnUnRegister();
         }
@@ -610,6 +614,26 @@ namespace TabTale.Zenmenia
         }
 
         #endregion
+
+        private Vector2 lastDragPos;
+
+        /// <summary>
+        /// Moves the map with a drag (phase 0 only takes the start point) and zooms it by a tenth
+        /// a unit of scroll.
+        /// </summary>
+        private void ProcessDragUIEvent(int pPhase, Vector2 pPos)
+        {
+            if (pPhase != 0)
+            {
+                mapBuildingParent.transform.localPosition += (Vector3)(pPos - lastDragPos);
+            }
+            lastDragPos = pPos;
+        }
+
+        private void ProcessPinchUIEvent(Vector2 pDelta)
+        {
+            mapBuildingParent.transform.localScale += Vector3.one * pDelta.y * 0.1f;
+        }
 
         private void ProcessTeachStepEvent(TeachStep pStep)
         {
