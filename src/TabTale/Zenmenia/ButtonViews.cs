@@ -1,3 +1,4 @@
+using strange.extensions.signal.impl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -33,10 +34,36 @@ namespace TabTale.Zenmenia
 	}
 
 	/// <summary>
-	/// A category button. It is made and then inited at once by InitUICategoryButtonSignal, so it
-	/// takes the first data dispatched after it woke; a click selects that category.
+	/// A button that is made and then inited at once by a signal, so it takes the first data
+	/// dispatched after it woke.
 	/// </summary>
-	public class UICategoryButton : GameView
+	public abstract class InitedButton<T> : GameView
+	{
+		protected T mData;
+
+		protected abstract Signal<T> InitSignal { get; }
+
+		protected override void OnRegister()
+		{
+			base.OnRegister();
+			InitSignal.AddListener(Init);
+		}
+
+		protected override void OnUnRegister()
+		{
+			InitSignal.RemoveListener(Init);
+			base.OnUnRegister();
+		}
+
+		private void Init(T pData)
+		{
+			mData = pData;
+			InitSignal.RemoveListener(Init);
+		}
+	}
+
+	/// <summary>A category button: a click selects its category.</summary>
+	public class UICategoryButton : InitedButton<CocoUICategoryData>
 	{
 		[Inject]
 		public InitUICategoryButtonSignal initCategoryButtonSignal { get; set; }
@@ -44,30 +71,17 @@ namespace TabTale.Zenmenia
 		[Inject]
 		public UICategoryButtonSelectSignal categoryButtonSelectSignal { get; set; }
 
-		private CocoUICategoryData mData;
+		protected override Signal<CocoUICategoryData> InitSignal { get { return initCategoryButtonSignal; } }
 
 		protected override void OnRegister()
 		{
 			base.OnRegister();
-			initCategoryButtonSignal.AddListener(Init);
 			GetComponent<Button>().onClick.AddListener(() => categoryButtonSelectSignal.Dispatch(mData));
-		}
-
-		protected override void OnUnRegister()
-		{
-			initCategoryButtonSignal.RemoveListener(Init);
-			base.OnUnRegister();
-		}
-
-		private void Init(CocoUICategoryData pData)
-		{
-			mData = pData;
-			initCategoryButtonSignal.RemoveListener(Init);
 		}
 	}
 
-	/// <summary>An item button, inited like the category button; a click dresses the item.</summary>
-	public class UICategoryItemButton : GameView
+	/// <summary>An item button: a click dresses the item.</summary>
+	public class UICategoryItemButton : InitedButton<CocoAssetData>
 	{
 		[Inject]
 		public InitUICategoryItemButtonSignal initCategoryItemsSignal { get; set; }
@@ -75,30 +89,17 @@ namespace TabTale.Zenmenia
 		[Inject]
 		public GameDressController dressController { get; set; }
 
-		private CocoAssetData mData;
+		protected override Signal<CocoAssetData> InitSignal { get { return initCategoryItemsSignal; } }
 
 		protected override void OnRegister()
 		{
 			base.OnRegister();
-			initCategoryItemsSignal.AddListener(Init);
 			GetComponent<Button>().onClick.AddListener(() => dressController.mCurCharacterController.RequestNewClothByClothAssetData(mData.id, true));
-		}
-
-		protected override void OnUnRegister()
-		{
-			initCategoryItemsSignal.RemoveListener(Init);
-			base.OnUnRegister();
-		}
-
-		private void Init(CocoAssetData pData)
-		{
-			mData = pData;
-			initCategoryItemsSignal.RemoveListener(Init);
 		}
 	}
 
 	/// <summary>A saved bib: a click wears it, its Delete button removes it.</summary>
-	public class BibItemButton : GameView
+	public class BibItemButton : InitedButton<BibAssetData>
 	{
 		[Inject]
 		public InitBibItemButtonSignal bibItemInitSignal { get; set; }
@@ -112,12 +113,11 @@ namespace TabTale.Zenmenia
 		[Inject]
 		public GameRecordStateModel recordStateModel { get; set; }
 
-		private BibAssetData mData;
+		protected override Signal<BibAssetData> InitSignal { get { return bibItemInitSignal; } }
 
 		protected override void OnRegister()
 		{
 			base.OnRegister();
-			bibItemInitSignal.AddListener(Init);
 			foreach (Button tButton in GetComponentsInChildren<Button>())
 			{
 				if (tButton.name == "Delete")
@@ -129,18 +129,6 @@ namespace TabTale.Zenmenia
 					tButton.onClick.AddListener(Dress);
 				}
 			}
-		}
-
-		protected override void OnUnRegister()
-		{
-			bibItemInitSignal.RemoveListener(Init);
-			base.OnUnRegister();
-		}
-
-		private void Init(BibAssetData pData)
-		{
-			mData = pData;
-			bibItemInitSignal.RemoveListener(Init);
 		}
 
 		private void Dress()
