@@ -105,12 +105,10 @@ namespace UnityEngine
 			File.WriteAllText(sFile, JsonSerializer.Serialize(sValues));
 		}
 
-		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static int GetInt(string key, int defaultValue = 0) { string v; return Values.TryGetValue(key, out v) ? int.Parse(v) : defaultValue; }
 		public static void SetInt(string key, int value) { Set(key, value.ToString()); }
 		public static string GetString(string key, string defaultValue = "") { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
 		public static void SetString(string key, string value) { Set(key, value); }
-		public static void Save() { }
 	}
 
 	public static class JsonUtility
@@ -124,7 +122,6 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip clip;
 		public void PlayOneShot(AudioClip clip) { Console.WriteLine("[Audio] plays " + clip.name + " on " + name); }
 	}
 }

@@ -86,7 +86,6 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData
 	{
 		public Vector2 position;
-		public Vector2 delta;
 		public Vector2 scrollDelta;
 		public PointerEventData(EventSystem eventSystem) { }
 	}
