@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using TabTale.Zenmenia;
 using UnityEngine;
@@ -57,7 +58,11 @@ public class BibAndGestureTests : GameTest
 	public void ATapOnTheHeadPlaysTapHeadAndATapBesideFindsNothing()
 	{
 		StartInDress();
-		Run("tap 160 120");
+		TapRecognizer.Feed(new Vector2(160, 120));
+		Mesh[] tBaked = Character.GetComponentsInChildren<MeshCollider>().Select(pCollider => pCollider.sharedMesh).ToArray();
+		ConsoleHost.Frames(1);
+		Assert.NotEmpty(tBaked);
+		Assert.All(tBaked, pMesh => Assert.True(pMesh == null));
 		Assert.Contains("Tapped Object : head", Output.ToString());
 		Assert.Equal("TapHead", State("Ada"));
 		Run("tap 10 10");

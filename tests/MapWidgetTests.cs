@@ -16,6 +16,14 @@ public class MapWidgetTests : GameTest
 		int tCount = Record.dailyInvitationCount;
 		Run("load Bath", "wait 1", "load Map", "wait 1.5");
 		Assert.Matches(@"^\d\d:\d\d:\d\d$", Find("TimeText").GetComponent<Text>().text);
+		Record.dailyResetTime = DateTime.Now;
+		Run("wait 1.1");
+		Assert.False(Active("DailyTimer"));
+		Assert.Equal(tCount + 1, Record.dailyInvitationCount);
+		// Park bought before the reset: the timer hides, and no invitation is counted.
+		Record.dailyInvitationShowed = true;
+		Run("load Bath", "wait 1", "load Map", "wait 1.5");
+		Assert.True(Active("DailyTimer"));
 		Billing.MarkBoughtForTest("unlock_park");
 		Run("wait 1.1");
 		Assert.False(Active("DailyTimer"));

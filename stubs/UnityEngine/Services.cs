@@ -76,6 +76,9 @@ namespace UnityEngine
 				error = e.Message;
 			}
 		}
+
+		/// <summary>The file is read whole in the constructor, so nothing is left to release.</summary>
+		public void Dispose() { }
 	}
 
 	public static class PlayerPrefs

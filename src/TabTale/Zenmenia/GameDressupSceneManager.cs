@@ -257,7 +257,7 @@ namespace TabTale.Zenmenia
 
             // Hidden hair materials mean the scene ended mid-sequence with the diaper on, and they
             // are made opaque again here.
-            if (mDiapersObj.activeSelf)
+            if (mDiapersObj != null && mDiapersObj.activeSelf)
             {
                 CocoAssetData tHairData = characterController.GetDressupStatusRef(AssetCategoryType.Basic_Hair);
                 for (int i = 1; i < tHairData.targetSMRs[0].materials.Length; i++)
@@ -336,6 +336,7 @@ namespace TabTale.Zenmenia
             {
                 Debug.LogError(string.Format("load {0} error", pTexturePath));
             }
+            image.Dispose();
             // On the first dress-up session, a bib counts toward the three-change quick start only
             // when a bib entry already exists before this request.
             if (recordStateModel.firstPlayDressup)
@@ -400,6 +401,8 @@ namespace TabTale.Zenmenia
 
         private IEnumerator savePainting()
         {
+            // A save already running keeps its popup up; a second press starts no second save.
+            if (mPaintingSavePop.activeSelf) yield break;
             mPaintingSavePop.SetActive(true);
 
             // Gives the save popup half a second on screen before the frame-heavy capture.
@@ -1147,10 +1150,11 @@ namespace TabTale.Zenmenia
             }
 
 
-            // Only colliders added during this tap are removed. Renderers that already had a
-            // MeshCollider keep the newly baked mesh.
+            // Only colliders added during this tap are removed, with their baked mesh. Renderers
+            // that already had a MeshCollider keep the newly baked mesh.
             foreach (MeshCollider mc in mAddedMC)
             {
+                GameObject.Destroy(mc.sharedMesh);
                 GameObject.Destroy(mc);
             }
 
@@ -1627,6 +1631,7 @@ namespace TabTale.Zenmenia
                 var tMaterial = Resources.Load(tPath, typeof(Material)) as Material;
                 tMaterial = Material.Instantiate(tMaterial);
                 thinkBubbleIconImage.material = tMaterial;
+                thinkBubbleIconImage.sprite = null;
             }
             else
             {
@@ -1634,6 +1639,7 @@ namespace TabTale.Zenmenia
                 var tSprite = Sprite.Create(tTexture, new Rect(0, 0, tTexture.width, tTexture.height), Vector2.zero);
 
                 thinkBubbleIconImage.sprite = tSprite;
+                thinkBubbleIconImage.material = null;
                 thinkBubbleIconImage.SetNativeSize();
             }
 

@@ -803,6 +803,7 @@ namespace TabTale.Zenmenia
         private static Color getColor(Color pColorWhenBlack, Color pColorWhenWhite)//计算原色
         {
             float alpha = getAlpha(pColorWhenBlack.r, pColorWhenWhite.r);	//计算alpha值，保证前景色透明的地方alpha值为0，前景色不透明的地方alpha值为1
+            if (alpha <= 0) return Color.clear;
             return new Color(pColorWhenBlack.r / alpha, pColorWhenBlack.g / alpha, pColorWhenBlack.b / alpha, alpha);
         }
 

@@ -37,8 +37,8 @@ namespace TabTale.Zenmenia
             TimeSpan remainingTime = mainController.dailyRemaining;
             Debug.LogWarning("remainingTime : "+remainingTime.TotalSeconds);
 
-            // If the time is already up or the scene already unlocked, the count goes up and the
-            // UI hides at once. Leaving through yield break skips both.
+            // If the time is already up or the scene already unlocked, the UI hides at once, and
+            // the count goes up only when the reset was reached. Leaving through yield break skips both.
             while (remainingTime.TotalSeconds > 0 && mainController.GetSceneIsLocked(checkSceneID))
             {
                 if (timeUIText == null)
@@ -55,7 +55,8 @@ namespace TabTale.Zenmenia
                 yield return new WaitForSeconds(1);
                 remainingTime = mainController.dailyRemaining;
             }
-            recordStateModel.dailyInvitationCount = Mathf.Clamp(recordStateModel.dailyInvitationCount + 1, 0, int.MaxValue);
+            if (remainingTime.TotalSeconds <= 0)
+                recordStateModel.dailyInvitationCount = Mathf.Clamp(recordStateModel.dailyInvitationCount + 1, 0, int.MaxValue);
             for (int i = 0; i < hideTrans.Length; i++)
             {
                 if (hideTrans[i] != null)
