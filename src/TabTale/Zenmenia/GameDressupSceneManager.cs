@@ -365,7 +365,7 @@ namespace TabTale.Zenmenia
                 Destroy(tOldTexture);
                 tOldTexture = null;
             }
-            tSkinnedMesh.materials[0].mainTexture = (Texture)pTargetTexture;
+            tSkinnedMesh.materials[0].mainTexture = pTargetTexture;
 
 
 
@@ -425,7 +425,7 @@ namespace TabTale.Zenmenia
                 Destroy(tBibIconModelTexture);
                 tBibIconModelTexture = null;
             }
-            mTestRenderer.materials[0].mainTexture = (Texture)tBibTexture;
+            mTestRenderer.materials[0].mainTexture = tBibTexture;
             // The icon strip is 640 by 768 scaled to the screen height. On a 1920x1080 screen it
             // is 900 wide and starts at x = 510.
             Texture2D tBibIconTexture = CaptureAlphaScreen(mBibIconCamera, new Rect((Screen.width - 640 * Screen.height / 768f) / 2f, 0, 640 * Screen.height / 768f, Screen.height));
@@ -493,7 +493,6 @@ namespace TabTale.Zenmenia
         /// </summary>
         private Texture2D CaptureScreenBySize(Camera pCamera, Rect pRect, Color pCameraBGColor)
         {
-            CameraClearFlags tClearFlags = pCamera.clearFlags;
             pCamera.clearFlags = CameraClearFlags.SolidColor;
 
             Texture2D tTexture2D = new Texture2D((int)pRect.width, (int)pRect.height, TextureFormat.ARGB32, false);
@@ -541,13 +540,11 @@ namespace TabTale.Zenmenia
                 }
             }
             tTexture2.Apply();
-            Texture2D repTexture = tTexture2;
             UnityEngine.Object.DestroyImmediate(tTexture1);
-            return repTexture;
+            return tTexture2;
         }
         private Texture2D CaptureScreen(Camera pCamera, Rect pRect, Color pCameraBGColor)
         {
-            CameraClearFlags tClearFlags = pCamera.clearFlags;
             pCamera.clearFlags = CameraClearFlags.SolidColor;
 
             Texture2D tTexture2D = new Texture2D((int)pRect.width, (int)pRect.height, TextureFormat.ARGB32, false);
@@ -599,9 +596,8 @@ namespace TabTale.Zenmenia
                 }
             }
             tTexture2.Apply();
-            Texture2D repTexture = tTexture2;
             UnityEngine.Object.DestroyImmediate(tTexture1);
-            return repTexture;
+            return tTexture2;
         }
         /// <summary>
         /// Recovers a straight-alpha colour from two renders of the same frame. On black a pixel
@@ -613,8 +609,7 @@ namespace TabTale.Zenmenia
         private static Color getColor(Color pColorWhenBlack, Color pColorWhenWhite)
         {
             float a = getAlpha(pColorWhenBlack.r, pColorWhenWhite.r);
-            Color c = new Color(pColorWhenBlack.r / a, pColorWhenBlack.g / a, pColorWhenBlack.b / a, a);
-            return c;
+            return new Color(pColorWhenBlack.r / a, pColorWhenBlack.g / a, pColorWhenBlack.b / a, a);
         }
         /// <summary>
         /// Takes one channel as rendered over a 0 background and over a 1 background. The result is
@@ -622,8 +617,7 @@ namespace TabTale.Zenmenia
         /// </summary>
         private static float getAlpha(float pColorWhenZero, float pColorWhenOne)
         {
-            float repFloat = 1 + pColorWhenZero - pColorWhenOne;
-            return repFloat;
+            return 1 + pColorWhenZero - pColorWhenOne;
         }
 
         private void InitDressupCategoriesUI()
@@ -671,7 +665,7 @@ namespace TabTale.Zenmenia
                     mBibCategoryData = data;
                 }
                 GameObject tPrefab = Resources.Load(data.categoryPrefabName, typeof(GameObject)) as GameObject;
-                GameObject tObj = Instantiate(tPrefab) as GameObject;
+                GameObject tObj = Instantiate(tPrefab);
                 tObj.transform.SetParent(tCategoryGridGroup.transform);
                 tObj.transform.localScale = Vector3.one;
                 tObj.name = data.categoryName;
@@ -688,7 +682,6 @@ namespace TabTale.Zenmenia
             }
             else
             {
-                var tTargetScrollRect = tCategoryGridGroup.GetComponentInParent<UnityEngine.UI.ScrollRect>();
                 tCategoryGridGroupRect.SetHeight(700);
             }
             if (tSubDataList.Count > 0)
@@ -776,7 +769,7 @@ namespace TabTale.Zenmenia
                     {
                         GameObject tPrefab = Resources.Load("Dressup/Dressup_Bib_button", typeof(GameObject)) as GameObject;
                         tItemCount++;
-                        GameObject tObj = Instantiate(tPrefab) as GameObject;
+                        GameObject tObj = Instantiate(tPrefab);
                         tObj.transform.SetParent(tItemGridGroup.transform);
                         tObj.transform.localScale = Vector3.one;
                         bibItemInitSignal.Dispatch(tBibAssetData);
@@ -815,7 +808,7 @@ namespace TabTale.Zenmenia
                     foreach (CocoAssetsHolder tAssetsHolder in tList)
                     {
                         tItemCount++;
-                        GameObject tObj = Instantiate(tPrefab) as GameObject;
+                        GameObject tObj = Instantiate(tPrefab);
                         tObj.transform.SetParent(tItemGridGroup.transform);
                         tObj.transform.localScale = Vector3.one;
                         tObj.name = tAssetsHolder.id;
@@ -911,7 +904,7 @@ namespace TabTale.Zenmenia
 
             yield return new WaitForEndOfFrame();
 
-            mDiapersObj = Instantiate(mDiapersPrefab) as GameObject;
+            mDiapersObj = Instantiate(mDiapersPrefab);
             // If no "Bip001 Head" bone was found, mHeadBipTrans is null and the diaper is left at
             // the scene root.
             mDiapersObj.transform.parent = mHeadBipTrans;
@@ -1084,7 +1077,6 @@ namespace TabTale.Zenmenia
             // fresh mesh and assigned to a MeshCollider so the tap hits what is on screen.
             foreach (KeyValuePair<string, SkinnedMeshRenderer[]> tPair in tDic)
             {
-                string key = tPair.Key;
                 SkinnedMeshRenderer[] pValue = tPair.Value;
 
                 for (int i = 0; i < pValue.Length; i++)
@@ -1175,9 +1167,7 @@ namespace TabTale.Zenmenia
         {
             if (mainController.IsUGUITouched) return;
 
-            float tRoleZ;
-            Vector3 mCameraPos = Camera.main.transform.position;
-            tRoleZ = mCameraPos.z - 0.3f;
+            float tRoleZ = Camera.main.transform.position.z - 0.3f;
 
             switch (pDragGesture.Phase)
             {
