@@ -262,7 +262,7 @@ namespace TabTale.Zenmenia
                 CocoAssetData tHairData = characterController.GetDressupStatusRef(AssetCategoryType.Basic_Hair);
                 for (int i = 1; i < tHairData.targetSMRs[0].materials.Length; i++)
                 {
-                    tHairData.targetSMRs[0].materials[i].color = new Color(1f, 1f, 1f, 1f);
+                    tHairData.targetSMRs[0].materials[i].color = Color.white;
                 }
             }
 
@@ -1191,7 +1191,7 @@ namespace TabTale.Zenmenia
                                     CocoAssetData tHairData = characterController.GetDressupStatusRef(AssetCategoryType.Basic_Hair);
                                     for (int i = 1; i < tHairData.targetSMRs[0].materials.Length; i++)
                                     {
-                                        tHairData.targetSMRs[0].materials[i].color = new Color(1f, 1f, 1f, 1f);
+                                        tHairData.targetSMRs[0].materials[i].color = Color.white;
                                     }
                                     mDiapersObj.SetActive(false);
                                     mDropDiapersObj.SetActive(true);

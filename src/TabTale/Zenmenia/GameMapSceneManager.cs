@@ -139,11 +139,11 @@ namespace TabTale.Zenmenia
             characterController = dressController.CreateMainCharacter(true);
             
             characterController.mCharacterTrans.parent.localScale = Vector3.one;
-            characterController.mCharacterTrans.parent.localEulerAngles = new Vector3(0f, 0f, 0f);
-            characterController.mCharacterTrans.parent.localPosition = new Vector3(0, 0, 0);
+            characterController.mCharacterTrans.parent.localEulerAngles = Vector3.zero;
+            characterController.mCharacterTrans.parent.localPosition = Vector3.zero;
             characterController.mCharacterTrans.localScale = Vector3.one;
-            characterController.mCharacterTrans.localEulerAngles = new Vector3(0f, 0f, 0f);
-            characterController.mCharacterTrans.position = new Vector3(0f, 0f, 0f);
+            characterController.mCharacterTrans.localEulerAngles = Vector3.zero;
+            characterController.mCharacterTrans.position = Vector3.zero;
             characterAnimator = characterController.GetComponent<Animator>();
             //清空动画
             characterAnimator.runtimeAnimatorController = null;
