@@ -115,13 +115,13 @@ namespace TabTale.Zenmenia
         public RawImage mTestImage;
 
         CocoUICategoryData mBibCategoryData;
-        CocoUICategoryData mCurCateforyData;
+        CocoUICategoryData mCurCategoryData;
 
         Transform mHeadBipTrans;
 
         int DressClothNum;
 
-        bool QuickStartLogic;
+        bool mQuickStarted;
 
 
         bool mCommonLogic;
@@ -321,7 +321,7 @@ namespace TabTale.Zenmenia
         private IEnumerator DressBibCloth(string pTexturePath)
         {
             resetLogic();
-            Texture2D pTargetTexture = null;
+            Texture2D tTargetTexture = null;
 
             WWW image = new WWW("file://" + pTexturePath);
 
@@ -329,7 +329,7 @@ namespace TabTale.Zenmenia
             yield return image;
             if (image.error == null)
             {
-                pTargetTexture = image.texture;
+                tTargetTexture = image.texture;
 
             }
             else
@@ -355,8 +355,8 @@ namespace TabTale.Zenmenia
             {
                 yield return new WaitForEndOfFrame();
             }
-            GameObject mBibObj = GameObject.Find("bib");
-            SkinnedMeshRenderer tSkinnedMesh = mBibObj.GetComponent<SkinnedMeshRenderer>();
+            GameObject tBibObj = GameObject.Find("bib");
+            SkinnedMeshRenderer tSkinnedMesh = tBibObj.GetComponent<SkinnedMeshRenderer>();
             Texture tOldTexture = tSkinnedMesh.materials[0].mainTexture;
             if (tOldTexture != null)
             {
@@ -365,7 +365,7 @@ namespace TabTale.Zenmenia
                 Destroy(tOldTexture);
                 tOldTexture = null;
             }
-            tSkinnedMesh.materials[0].mainTexture = pTargetTexture;
+            tSkinnedMesh.materials[0].mainTexture = tTargetTexture;
 
 
 
@@ -523,25 +523,25 @@ namespace TabTale.Zenmenia
         private Texture2D CaptureAlphaScreenBySize(Camera pCamera, Rect pRect)
         {
 
-            Texture2D tTexture1 = CaptureScreenBySize(pCamera, pRect, Color.black);
-            Texture2D tTexture2 = CaptureScreenBySize(pCamera, pRect, Color.white);
+            Texture2D tBlackBGTexture = CaptureScreenBySize(pCamera, pRect, Color.black);
+            Texture2D tWhiteBGTexture = CaptureScreenBySize(pCamera, pRect, Color.white);
 
-            for (int j = 0; j < tTexture2.width; j++)
+            for (int j = 0; j < tWhiteBGTexture.width; j++)
             {
-                for (int i = 0; i < tTexture2.height; i++)
+                for (int i = 0; i < tWhiteBGTexture.height; i++)
                 {
-                    Color tColorWhenBlack = tTexture1.GetPixel(j, i);
-                    Color tColorWhenWhite = tTexture2.GetPixel(j, i);
+                    Color tColorWhenBlack = tBlackBGTexture.GetPixel(j, i);
+                    Color tColorWhenWhite = tWhiteBGTexture.GetPixel(j, i);
 
                     if (tColorWhenBlack != Color.clear)
                     {
-                        tTexture2.SetPixel(j, i, getColor(tColorWhenBlack, tColorWhenWhite));
+                        tWhiteBGTexture.SetPixel(j, i, getColor(tColorWhenBlack, tColorWhenWhite));
                     }
                 }
             }
-            tTexture2.Apply();
-            UnityEngine.Object.DestroyImmediate(tTexture1);
-            return tTexture2;
+            tWhiteBGTexture.Apply();
+            UnityEngine.Object.DestroyImmediate(tBlackBGTexture);
+            return tWhiteBGTexture;
         }
         private Texture2D CaptureScreen(Camera pCamera, Rect pRect, Color pCameraBGColor)
         {
@@ -579,25 +579,25 @@ namespace TabTale.Zenmenia
         private Texture2D CaptureAlphaScreen(Camera pCamera, Rect pRect)
         {
 
-            Texture2D tTexture1 = CaptureScreen(pCamera, pRect, Color.black);
-            Texture2D tTexture2 = CaptureScreen(pCamera, pRect, Color.white);
+            Texture2D tBlackBGTexture = CaptureScreen(pCamera, pRect, Color.black);
+            Texture2D tWhiteBGTexture = CaptureScreen(pCamera, pRect, Color.white);
 
-            for (int j = 0; j < tTexture2.width; j++)
+            for (int j = 0; j < tWhiteBGTexture.width; j++)
             {
-                for (int i = 0; i < tTexture2.height; i++)
+                for (int i = 0; i < tWhiteBGTexture.height; i++)
                 {
-                    Color tColorWhenBlack = tTexture1.GetPixel(j, i);
-                    Color tColorWhenWhite = tTexture2.GetPixel(j, i);
+                    Color tColorWhenBlack = tBlackBGTexture.GetPixel(j, i);
+                    Color tColorWhenWhite = tWhiteBGTexture.GetPixel(j, i);
 
                     if (tColorWhenBlack != Color.clear)
                     {
-                        tTexture2.SetPixel(j, i, getColor(tColorWhenBlack, tColorWhenWhite));
+                        tWhiteBGTexture.SetPixel(j, i, getColor(tColorWhenBlack, tColorWhenWhite));
                     }
                 }
             }
-            tTexture2.Apply();
-            UnityEngine.Object.DestroyImmediate(tTexture1);
-            return tTexture2;
+            tWhiteBGTexture.Apply();
+            UnityEngine.Object.DestroyImmediate(tBlackBGTexture);
+            return tWhiteBGTexture;
         }
         /// <summary>
         /// Recovers a straight-alpha colour from two renders of the same frame. On black a pixel
@@ -707,7 +707,7 @@ namespace TabTale.Zenmenia
         /// </summary>
         IEnumerator CreateCategoryItems(CocoUICategoryData pCategoryData)
         {
-            mCurCateforyData = pCategoryData;
+            mCurCategoryData = pCategoryData;
             resetLogic();
             OnDressupItemsCreateEvent(pCategoryData);
             var tItemGridGroup = GameObject.Find("Gride_CategoryItems").GetComponent<GridLayoutGroup>();
@@ -885,12 +885,12 @@ namespace TabTale.Zenmenia
             }
             characterController.transform.parent.localPosition = Vector3.zero;
 
-            Transform[] mPlayerBipTrans = characterController.GetComponentsInChildren<Transform>();
-            foreach (Transform pTrans in mPlayerBipTrans)
+            Transform[] tPlayerBipTrans = characterController.GetComponentsInChildren<Transform>();
+            foreach (Transform tTrans in tPlayerBipTrans)
             {
-                if (pTrans.name == "Bip001 Head")
+                if (tTrans.name == "Bip001 Head")
                 {
-                    mHeadBipTrans = pTrans;
+                    mHeadBipTrans = tTrans;
                     break;
                 }
             }
@@ -1069,7 +1069,7 @@ namespace TabTale.Zenmenia
 
             dressController.mCharacterTrans.localScale = Vector3.one;
 
-            List<MeshCollider> mAddedMC = new List<MeshCollider>();
+            List<MeshCollider> tAddedMC = new List<MeshCollider>();
 
             Dictionary<string, SkinnedMeshRenderer[]> tDic = dressController.mCurCharacterController.GetDressupSkinedMeshRendersDic;
 
@@ -1077,11 +1077,11 @@ namespace TabTale.Zenmenia
             // fresh mesh and assigned to a MeshCollider so the tap hits what is on screen.
             foreach (KeyValuePair<string, SkinnedMeshRenderer[]> tPair in tDic)
             {
-                SkinnedMeshRenderer[] pValue = tPair.Value;
+                SkinnedMeshRenderer[] tSMRs = tPair.Value;
 
-                for (int i = 0; i < pValue.Length; i++)
+                for (int i = 0; i < tSMRs.Length; i++)
                 {
-                    SkinnedMeshRenderer tSMR = pValue[i];
+                    SkinnedMeshRenderer tSMR = tSMRs[i];
 
                     if (tSMR == null)
                     {
@@ -1093,7 +1093,7 @@ namespace TabTale.Zenmenia
                     if (tMC == null)
                     {
                         tMC = tSMR.gameObject.AddComponent<MeshCollider>();
-                        mAddedMC.Add(tMC);
+                        tAddedMC.Add(tMC);
                     }
                     // The previous baked mesh is destroyed on every tap. Otherwise each tap would
                     // leave one mesh per renderer behind.
@@ -1118,9 +1118,9 @@ namespace TabTale.Zenmenia
 
             // The body capsule is switched off so the ray can reach the head and clothing meshes,
             // and it is put back to whatever state it had.
-            CapsuleCollider mBodyCC = dressController.mCharacterTrans.GetComponent<CapsuleCollider>();
-            bool tUsedBodyCCshared = mBodyCC.enabled;
-            mBodyCC.enabled = false;
+            CapsuleCollider tBodyCC = dressController.mCharacterTrans.GetComponent<CapsuleCollider>();
+            bool tBodyCCEnabled = tBodyCC.enabled;
+            tBodyCC.enabled = false;
             Ray tRay = mMainCamera.ScreenPointToRay(pTapGesture.Position);
             RaycastHit tRayHit;
             GameObject tTargetObj = null;
@@ -1130,7 +1130,7 @@ namespace TabTale.Zenmenia
             {
                 tTargetObj = tRayHit.transform.gameObject;
             }
-            mBodyCC.enabled = tUsedBodyCCshared;
+            tBodyCC.enabled = tBodyCCEnabled;
 
             if (tTargetObj != null)
             {
@@ -1144,7 +1144,7 @@ namespace TabTale.Zenmenia
 
             // Only colliders added during this tap are removed, with their baked mesh. Renderers
             // that already had a MeshCollider keep the newly baked mesh.
-            foreach (MeshCollider mc in mAddedMC)
+            foreach (MeshCollider mc in tAddedMC)
             {
                 GameObject.Destroy(mc.sharedMesh);
                 GameObject.Destroy(mc);
@@ -1363,7 +1363,7 @@ namespace TabTale.Zenmenia
             // the crawl-away sequence starts at once instead of after a minute.
             mStartTime = Time.time - CommonLogicTime;
             recordStateModel.firstPlayDressup = false;
-            QuickStartLogic = true;
+            mQuickStarted = true;
             Debug.LogError("quickStartLogic");
         }
 
@@ -1398,9 +1398,9 @@ namespace TabTale.Zenmenia
 
                 yield return new WaitForSeconds(0.5f);
 
-                if (QuickStartLogic)
+                if (mQuickStarted)
                 {
-                    QuickStartLogic = false;
+                    mQuickStarted = false;
                     characterAnimator.Play("DisLike", 0, 0);
                     yield return new WaitForSeconds(3.3f);
                 }
@@ -1495,9 +1495,9 @@ namespace TabTale.Zenmenia
             recordStateModel.CurBibAssetData = null;
             // Re-selects the open category so its item buttons are rebuilt after all clothes were
             // removed.
-            if (mCurCateforyData != null)
+            if (mCurCategoryData != null)
             {
-                categoryButtonSelectSignal.Dispatch(mCurCateforyData);
+                categoryButtonSelectSignal.Dispatch(mCurCategoryData);
             }
 
             LeanTween.moveLocal(mRightPanel, Vector3.zero, 0.5f);
@@ -1530,24 +1530,24 @@ namespace TabTale.Zenmenia
 
             // Captures a 95x95 render (by default) with 4x antialiasing into a render texture of
             // exactly that size.
-            Texture2D pTex = CaptureAlphaScreenBySize(avatarCamera, new Rect(0f, 0f, avatarImageSize.x, avatarImageSize.y));
-            for (int i = 0; i < pTex.width; i++)
+            Texture2D tTex = CaptureAlphaScreenBySize(avatarCamera, new Rect(0f, 0f, avatarImageSize.x, avatarImageSize.y));
+            for (int i = 0; i < tTex.width; i++)
             {
-                for (int j = 0; j < pTex.height; j++)
+                for (int j = 0; j < tTex.height; j++)
                 {
                     // Pixels farther than cutAvatarDiameter from the centre become transparent.
                     // With the defaults 95x95 and 50, the limit lies past the 47.5 half-width, so
                     // only the corners are cleared.
-                    if (Vector2.SqrMagnitude(new Vector2(pTex.width * 0.5f, pTex.height * 0.5f) - new Vector2(i, j)) > cutAvatarDiameter * cutAvatarDiameter)
+                    if (Vector2.SqrMagnitude(new Vector2(tTex.width * 0.5f, tTex.height * 0.5f) - new Vector2(i, j)) > cutAvatarDiameter * cutAvatarDiameter)
                     {
-                        Color tC = pTex.GetPixel(i, j);
+                        Color tC = tTex.GetPixel(i, j);
                         tC.a = 0;
-                        pTex.SetPixel(i, j, tC);
+                        tTex.SetPixel(i, j, tC);
                     }
                 }
             }
 
-            pluginManager.SaveTextureToPersistentDataPath(pTex, gameData.GetImageNameByRoleType(gameData.curRole));
+            pluginManager.SaveTextureToPersistentDataPath(tTex, gameData.GetImageNameByRoleType(gameData.curRole));
 
             dressController.SaveMainCharacterClothRecord();
             yield return new WaitForEndOfFrame();

@@ -178,23 +178,23 @@ namespace TabTale.Zenmenia
             // When no saved picture loads, a built-in icon for the current role is used instead.
             if (pTex == null)
             {
-                string pDefaultHeadIconPerfab = string.Empty;
+                string pDefaultHeadIconName = string.Empty;
                 switch (gameData.curRole)
                 {
                     case GameCharacterTypes.Ada:
-                        pDefaultHeadIconPerfab = "ico_1";
+                        pDefaultHeadIconName = "ico_1";
                         break;
                     case GameCharacterTypes.Bella:
-                        pDefaultHeadIconPerfab = "ico_2";
+                        pDefaultHeadIconName = "ico_2";
                         break;
                     case GameCharacterTypes.Kelly:
-                        pDefaultHeadIconPerfab = "ico_3";
+                        pDefaultHeadIconName = "ico_3";
                         break;
                     case GameCharacterTypes.Regina:
-                        pDefaultHeadIconPerfab = "ico_4";
+                        pDefaultHeadIconName = "ico_4";
                         break;
                 }
-                Texture2D pDefaultTex = Resources.Load<Texture2D>(pDefaultHeadIconPerfab);
+                Texture2D pDefaultTex = Resources.Load<Texture2D>(pDefaultHeadIconName);
                 // The pivot becomes (0.5, 0.5), the centre. SetNativeSize then gives the Image the
                 // texture's pixel size, 95x95 for a captured avatar.
                 avatarImage.sprite = Sprite.Create(pDefaultTex
@@ -775,17 +775,17 @@ namespace TabTale.Zenmenia
             // Renders the same view on black and on white and derives per-pixel alpha from the
             // difference. Pixels that read exactly Color.clear on black keep their
             // white-background value.
-            for(int width = 0;width < pWhiteBGImage.width; width++)
+            for(int x = 0;x < pWhiteBGImage.width; x++)
             {
-                for(int height = 0;height < pWhiteBGImage.height; height++)
+                for(int y = 0;y < pWhiteBGImage.height; y++)
                 {
                     //获取黑色和白色背景下该点的颜色
-                    Color colorWhenBlackBg = pBlackBGImage.GetPixel(width, height);
-					Color colorWhenWhiteBg = pWhiteBGImage.GetPixel(width, height);
+                    Color colorWhenBlackBg = pBlackBGImage.GetPixel(x, y);
+					Color colorWhenWhiteBg = pWhiteBGImage.GetPixel(x, y);
                     if (colorWhenBlackBg != Color.clear)
                     {
                         //根据这两个颜色推算最终颜色
-                        pWhiteBGImage.SetPixel(width, height, getColor(colorWhenBlackBg, colorWhenWhiteBg));
+                        pWhiteBGImage.SetPixel(x, y, getColor(colorWhenBlackBg, colorWhenWhiteBg));
                     }
                 }
             }
