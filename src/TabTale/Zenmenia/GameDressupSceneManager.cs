@@ -609,6 +609,7 @@ namespace TabTale.Zenmenia
         private static Color getColor(Color pColorWhenBlack, Color pColorWhenWhite)
         {
             float a = getAlpha(pColorWhenBlack.r, pColorWhenWhite.r);
+            if (a <= 0) return Color.clear;
             return new Color(pColorWhenBlack.r / a, pColorWhenBlack.g / a, pColorWhenBlack.b / a, a);
         }
         /// <summary>
